@@ -11,6 +11,12 @@ namespace FormulaFunctions {
       [global::System.Serializable()]
       internal sealed class FormulaItemGetter : FSharpFunc<int, System.Tuple<Formula, double>> {
         public Formula @this;
+
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        internal FormulaItemGetter(Formula @this) {
+          this.@this = @this;
+        }
+
         public override System.Tuple<Formula, double> Invoke(int i) {
           // Index access is delegated to the captured formula's indexer, so the valid range and
           // out-of-range behaviour are the indexer's.
@@ -237,6 +243,11 @@ namespace FormulaFunctions {
       internal sealed class DecodeElementByName : FSharpFunc<System.Tuple<string, ArraySegment<byte>>, System.Tuple<Formula, ArraySegment<byte>>> {
         public FormulaEncoding @this;
 
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        internal DecodeElementByName(FormulaEncoding @this) {
+          this.@this = @this;
+        }
+
         public override System.Tuple<Formula, ArraySegment<byte>> Invoke(System.Tuple<string, ArraySegment<byte>> tupledArg) {
           string name = tupledArg.Item1;
           ArraySegment<byte> rest = tupledArg.Item2;
@@ -275,6 +286,12 @@ namespace FormulaFunctions {
       [global::System.Serializable()]
       internal sealed class DecodeFormulaByTag : FSharpFunc<System.Tuple<ulong, ArraySegment<byte>>, FSharpResult<System.Tuple<Formula, ArraySegment<byte>>, string>> {
         public FormulaEncoding @this;
+
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        internal DecodeFormulaByTag(FormulaEncoding @this) {
+          this.@this = @this;
+        }
+
         public override FSharpResult<System.Tuple<Formula, ArraySegment<byte>>, string> Invoke(System.Tuple<ulong, ArraySegment<byte>> tupledArg) {
           ulong tag = tupledArg.Item1;
           ArraySegment<byte> rest = tupledArg.Item2;
