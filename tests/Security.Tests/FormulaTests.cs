@@ -66,11 +66,12 @@ public class FormulaTests
     [Fact]
     public void EqualComposites_AreEqualAndHashAlike()
     {
-        Assert.Equal(Forsterite(), Forsterite());
+        // Equals is called directly: xunit would compare a Formula as a sequence of items.
+        Assert.True(Forsterite().Equals(Forsterite()));
         Assert.Equal(Forsterite().GetHashCode(), Forsterite().GetHashCode());
-        Assert.NotEqual(Forsterite(), new Composite(new[] { I(ElementModule.Mg, 2), I(ElementModule.Si, 1), I(ElementModule.O, 3) }));
-        Assert.NotEqual(Forsterite(), new Composite(new[] { I(ElementModule.Mg, 2), I(ElementModule.Si, 1) }));
-        Assert.NotEqual(Forsterite(), new Composite(new[] { I(ElementModule.Mg, 2), I(ElementModule.Si, 1), I(ElementModule.O, 4), I(ElementModule.H, 1) }));
+        Assert.False(Forsterite().Equals(new Composite(new[] { I(ElementModule.Mg, 2), I(ElementModule.Si, 1), I(ElementModule.O, 3) })));
+        Assert.False(Forsterite().Equals(new Composite(new[] { I(ElementModule.Mg, 2), I(ElementModule.Si, 1) })));
+        Assert.False(Forsterite().Equals(new Composite(new[] { I(ElementModule.Mg, 2), I(ElementModule.Si, 1), I(ElementModule.O, 4), I(ElementModule.H, 1) })));
     }
 
     [Fact]
@@ -103,7 +104,7 @@ public class FormulaTests
             Assert.Same(property.GetValue(null), RoundTrip((Formula)property.GetValue(null)));
         var nested = new Composite(new[] { I(Forsterite(), 0.25), I(ElementModule.Fe, 1.5) });
         var back = RoundTrip(nested);
-        Assert.Equal(nested, back);
+        Assert.True(nested.Equals(back));
         Assert.IsType<Composite>(back[0].Item1);
     }
 
