@@ -134,7 +134,7 @@ namespace Zaldaren.Bindings {
             OfSeqNMethod = global::Zaldaren.ByteString.Bare.EncodingModule.Self.GetMethod("ofSeqN");
             OfSeqMethod = global::Zaldaren.ByteString.Bare.EncodingModule.Self.GetMethod("ofSeq");
             OfMapMethod = global::Zaldaren.ByteString.Bare.EncodingModule.Self.GetMethod("ofMap");
-            global::Zaldaren.ByteString.Bare.Context.toTypedMethod = typeof(global::Zaldaren.ByteString.Bare.Encoding<object>).GetMethod("ToTyped");
+            global::Zaldaren.ByteString.Bare.Context.toTypedMethod = typeof(global::Zaldaren.ByteString.Bare.Encoding<object>).GetMethod("ToTyped", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             Volatile.Write(ref global::Zaldaren.ByteString.Bare.Context.staticInitState, 1);
         }
     }

@@ -243,6 +243,40 @@ namespace Zaldaren.ByteString
     }
 
     /// <summary>
+    /// Three bytes at a time: three zero bytes give "a", three 0xFF bytes give "o" and any other
+    /// 24 bits four syllables, high bits first. One or two trailing bytes give two or three
+    /// syllables whose spare low bits are zero, which the decoder drops.
+    /// </summary>
+    public static string encode(byte[] data)
+    {
+      var builder = new System.Text.StringBuilder();
+      for (int i = 0; i < data.Length; i += 3)
+      {
+        int k = Math.Min(3, data.Length - i);
+        int acc = SeqModule.Fold(new ByteFoldFunc(data), 0, Operators.OperatorIntrinsics.RangeInt32(i, 1, i + k - 1));
+        if (k == 3 && acc == 0)
+          builder.Append('a');
+        else if (k == 3 && acc == 0xFFFFFF)
+          builder.Append('o');
+        else
+        {
+          int syllables = (8 * k + 5) / 6;
+          acc <<= 6 * syllables - 8 * k;
+          for (int s = syllables - 1; s >= 0; s--)
+            builder.Append(Alphabet[(acc >> (6 * s)) & 63]);
+        }
+      }
+      return builder.ToString();
+    }
+
+    public static byte[] decode(string data)
+    {
+      var buf = new MemoryStream();
+      DecodeSpeakableBytes(data, buf, 0, 0, 0);
+      return buf.ToArray();
+    }
+
+    /// <summary>
     /// Decodes data from character offset i, appending whole bytes to buf; n counts pending bits
     /// held in the low bits of acc. Each "a" adds 24 zero bits, each "o" 24 one bits, any other
     /// syllable 6 bits. Fewer than 8 leftover bits at the end of input are dropped.

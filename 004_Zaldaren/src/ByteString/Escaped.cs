@@ -50,6 +50,12 @@ namespace Zaldaren.ByteString {
             return builder.ToString();
         }
 
+        public static byte[] decode(string data) {
+            var stream = new MemoryStream();
+            WriteUnescaped(data, stream, 0);
+            return stream.ToArray();
+        }
+
         /// <summary>
         /// Decodes from index i to the end of data and appends each byte to stream. It throws
         /// FormatException on a bad escape, a trailing backslash or a character outside 0x20 to

@@ -29,6 +29,11 @@ namespace Zaldaren.ByteString.Bare
         public Type GetValueType() => typeof(T);
 
         /// <summary>
+        /// The object-valued view of this encoding, whose typed view is this encoding.
+        /// </summary>
+        public Encoding<object> ToErased() => new ErasedEncoding<T>(this);
+
+        /// <summary>
         /// Fails with InvalidCastException both when no typed view is attached and when TTarget
         /// differs from the type the view was built for.
         /// </summary>
@@ -187,11 +192,13 @@ namespace Zaldaren.ByteString.Bare
         public Encoding<T> GetEncoding<T>() => GetEncoding(typeof(T)).ToTyped<T>();
 
         /// <summary>
-        /// Called only for its side effect of checking that a typed view for typ is attached; it
-        /// throws otherwise.
+        /// Attaches a TypedEncoding for typ over the erased encoding when no typed view is attached
+        /// yet, then checks that the typed view is one for typ; it throws otherwise.
         /// </summary>
         internal static Encoding<object> ensureTyped(Type typ, Encoding<object> encoding)
         {
+            if (encoding.typedValue == null)
+                encoding.typedValue = Activator.CreateInstance(typeof(TypedEncoding<>).MakeGenericType(typ), encoding);
             toTypedMethod.MakeGenericMethod(typ).Invoke(encoding, null);
             return encoding;
         }
