@@ -58,7 +58,7 @@ internal static class CipherHelpers
     /// that throws, so a short source never yields a partial segment.
     /// </summary>
     internal static void ReadFullSegment(ArraySegment<byte> output, CryptoStream src, CryptoStream @out, Int32 offset, Int32 count) {
-        while (offset < output.Count) {
+        while (offset < output.Offset + output.Count) {
             Int32 read = src.Read(output.Array!, offset, count);
             if (read <= 0) throw new EndOfStreamException();
             @out.Write(output.Array!, offset, read);
