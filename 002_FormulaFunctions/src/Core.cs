@@ -7,7 +7,7 @@ namespace FormulaFunctions
     using System.Diagnostics;
     using System.Text;
 
-    internal static class PhaseFunctions
+    internal static partial class PhaseFunctions
     {
         [Serializable]
         internal sealed partial class PhaseLogger : OptimizedClosures.FSharpFunc<int, Tuple<EoS.Phases.IPhase, double>, Unit>
