@@ -1,1 +1,5 @@
 ByteStringExample.Run();
+CryptographyExample.Run();
+PhaseExample.Run();
+PolynomialExample.Run();
+PlottingExample.Run();
