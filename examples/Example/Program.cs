@@ -1,0 +1,5 @@
+ByteStringExample.Run();
+CryptographyExample.Run();
+PhaseExample.Run();
+PolynomialExample.Run();
+PlottingExample.Run();
