@@ -1,5 +1,6 @@
 ByteStringExample.Run();
 CryptographyExample.Run();
+FormulaExample.Run();
 PhaseExample.Run();
 PolynomialExample.Run();
 PlottingExample.Run();
