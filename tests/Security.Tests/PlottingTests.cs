@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using Eto;
@@ -61,6 +62,22 @@ public class PlottingTests
         var yLabels = Texts(box.ToSvg(new Rectangle(60, 20, 100, 100))).Where(t => (string)t.Attribute("text-anchor") == "end");
 
         Assert.Equal(new[] { "300.00", "301.00" }, yLabels.Select(t => t.Value));
+    }
+
+    [Fact]
+    public void ToSvgWritesTheViewBoxWithPlainMinusSignsInAnyCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+        try
+        {
+            var box = new BitmapBox { p0 = 0, p1 = 1e10, T0 = 300, T1 = 2000, iu = 2, iv = 2 };
+            Assert.Equal("-50 -50 500 400", (string)box.ToSvg(new Rectangle(0, 0, 400, 300)).Root.Attribute("viewBox"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

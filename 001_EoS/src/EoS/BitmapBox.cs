@@ -1,3 +1,4 @@
+using System;
 using System.Xml.Linq;
 using Eto.Drawing;
 using Plotting;
@@ -36,7 +37,7 @@ public class BitmapBox
                 svg + "svg",
                 new XAttribute(plain + "width", rect.Width + 2 * margin),
                 new XAttribute(plain + "height", rect.Height + 2 * margin),
-                new XAttribute(plain + "viewBox", $"{rect.Left - margin} {rect.Top - margin} {rect.Width + 2 * margin} {rect.Height + 2 * margin}"),
+                new XAttribute(plain + "viewBox", FormattableString.Invariant($"{rect.Left - margin} {rect.Top - margin} {rect.Width + 2 * margin} {rect.Height + 2 * margin}")),
                 new XElement(
                     svg + "rect",
                     new XAttribute(plain + "x", rect.Left),
