@@ -130,9 +130,9 @@ namespace Zaldaren.ByteString.Bare
             }
         }
 
-        internal sealed class bl : Encoding<Unit>
+        internal sealed class UnitEncoding : Encoding<Unit>
         {
-            public bl() { name = "void"; }
+            public UnitEncoding() { name = "void"; }
 
             public override FSharpResult<Tuple<Unit, ArraySegment<byte>>, string> Decode(ArraySegment<byte> inp) => Ok<Unit>(null, inp);
 
@@ -140,18 +140,18 @@ namespace Zaldaren.ByteString.Bare
         }
 
         /// <summary>An unsigned BigInteger as a varint of any length.</summary>
-        internal sealed class bm : Encoding<BigInteger>
+        internal sealed class UBigIntegerEncoding : Encoding<BigInteger>
         {
-            public bm() { name = "ubigint"; }
+            public UBigIntegerEncoding() { name = "ubigint"; }
 
             public override FSharpResult<Tuple<BigInteger, ArraySegment<byte>>, string> Decode(ArraySegment<byte> inp) => ReadVarint(inp);
 
             public override void Encode(List<byte> output, BigInteger value) => WriteVarint(output, value);
         }
 
-        internal sealed class bo : Encoding<ulong>
+        internal sealed class UIntEncoding : Encoding<ulong>
         {
-            public bo() { name = "uint"; }
+            public UIntEncoding() { name = "uint"; }
 
             public override FSharpResult<Tuple<ulong, ArraySegment<byte>>, string> Decode(ArraySegment<byte> inp)
             {
@@ -162,9 +162,9 @@ namespace Zaldaren.ByteString.Bare
             public override void Encode(List<byte> output, ulong value) => WriteVarint(output, value);
         }
 
-        internal sealed class bw : Encoding<long>
+        internal sealed class IntEncoding : Encoding<long>
         {
-            public bw() { name = "int"; }
+            public IntEncoding() { name = "int"; }
 
             public override FSharpResult<Tuple<long, ArraySegment<byte>>, string> Decode(ArraySegment<byte> inp)
             {
@@ -178,16 +178,16 @@ namespace Zaldaren.ByteString.Bare
             public override void Encode(List<byte> output, long value) => ofUInt.Encode(output, (ulong)((value << 1) ^ (value >> 63)));
         }
 
-        internal sealed class bx : FixedSize<byte>
+        internal sealed class UInt8Encoding : FixedSize<byte>
         {
-            public bx() : base("u8", 1) { }
+            public UInt8Encoding() : base("u8", 1) { }
             internal override byte Read(ReadOnlySpan<byte> bytes) => bytes[0];
             internal override void Write(Span<byte> bytes, byte value) => bytes[0] = value;
         }
 
-        internal sealed class cc : Encoding<bool>
+        internal sealed class BoolEncoding : Encoding<bool>
         {
-            public cc() { name = "bool"; }
+            public BoolEncoding() { name = "bool"; }
 
             public override FSharpResult<Tuple<bool, ArraySegment<byte>>, string> Decode(ArraySegment<byte> inp)
             {
@@ -201,65 +201,65 @@ namespace Zaldaren.ByteString.Bare
             public override void Encode(List<byte> output, bool value) => output.Add(value ? (byte)1 : (byte)0);
         }
 
-        internal sealed class cj : FixedSize<ushort>
+        internal sealed class UInt16Encoding : FixedSize<ushort>
         {
-            public cj() : base("u16", 2) { }
+            public UInt16Encoding() : base("u16", 2) { }
             internal override ushort Read(ReadOnlySpan<byte> bytes) => BinaryPrimitives.ReadUInt16LittleEndian(bytes);
             internal override void Write(Span<byte> bytes, ushort value) => BinaryPrimitives.WriteUInt16LittleEndian(bytes, value);
         }
 
-        internal sealed class cm : FixedSize<short>
+        internal sealed class Int16Encoding : FixedSize<short>
         {
-            public cm() : base("i16", 2) { }
+            public Int16Encoding() : base("i16", 2) { }
             internal override short Read(ReadOnlySpan<byte> bytes) => BinaryPrimitives.ReadInt16LittleEndian(bytes);
             internal override void Write(Span<byte> bytes, short value) => BinaryPrimitives.WriteInt16LittleEndian(bytes, value);
         }
 
-        internal sealed class cp : FixedSize<uint>
+        internal sealed class UInt32Encoding : FixedSize<uint>
         {
-            public cp() : base("u32", 4) { }
+            public UInt32Encoding() : base("u32", 4) { }
             internal override uint Read(ReadOnlySpan<byte> bytes) => BinaryPrimitives.ReadUInt32LittleEndian(bytes);
             internal override void Write(Span<byte> bytes, uint value) => BinaryPrimitives.WriteUInt32LittleEndian(bytes, value);
         }
 
-        internal sealed class cs : FixedSize<int>
+        internal sealed class Int32Encoding : FixedSize<int>
         {
-            public cs() : base("i32", 4) { }
+            public Int32Encoding() : base("i32", 4) { }
             internal override int Read(ReadOnlySpan<byte> bytes) => BinaryPrimitives.ReadInt32LittleEndian(bytes);
             internal override void Write(Span<byte> bytes, int value) => BinaryPrimitives.WriteInt32LittleEndian(bytes, value);
         }
 
-        internal sealed class cv : FixedSize<ulong>
+        internal sealed class UInt64Encoding : FixedSize<ulong>
         {
-            public cv() : base("u64", 8) { }
+            public UInt64Encoding() : base("u64", 8) { }
             internal override ulong Read(ReadOnlySpan<byte> bytes) => BinaryPrimitives.ReadUInt64LittleEndian(bytes);
             internal override void Write(Span<byte> bytes, ulong value) => BinaryPrimitives.WriteUInt64LittleEndian(bytes, value);
         }
 
-        internal sealed class cy : FixedSize<long>
+        internal sealed class Int64Encoding : FixedSize<long>
         {
-            public cy() : base("i64", 8) { }
+            public Int64Encoding() : base("i64", 8) { }
             internal override long Read(ReadOnlySpan<byte> bytes) => BinaryPrimitives.ReadInt64LittleEndian(bytes);
             internal override void Write(Span<byte> bytes, long value) => BinaryPrimitives.WriteInt64LittleEndian(bytes, value);
         }
 
-        internal sealed class db : FixedSize<float>
+        internal sealed class Float32Encoding : FixedSize<float>
         {
-            public db() : base("f32", 4) { }
+            public Float32Encoding() : base("f32", 4) { }
             internal override float Read(ReadOnlySpan<byte> bytes) => BinaryPrimitives.ReadSingleLittleEndian(bytes);
             internal override void Write(Span<byte> bytes, float value) => BinaryPrimitives.WriteSingleLittleEndian(bytes, value);
         }
 
-        internal sealed class de : FixedSize<double>
+        internal sealed class Float64Encoding : FixedSize<double>
         {
-            public de() : base("f64", 8) { }
+            public Float64Encoding() : base("f64", 8) { }
             internal override double Read(ReadOnlySpan<byte> bytes) => BinaryPrimitives.ReadDoubleLittleEndian(bytes);
             internal override void Write(Span<byte> bytes, double value) => BinaryPrimitives.WriteDoubleLittleEndian(bytes, value);
         }
 
-        internal sealed class di : Encoding<byte[]>
+        internal sealed class DataEncoding : Encoding<byte[]>
         {
-            public di() { name = "data"; }
+            public DataEncoding() { name = "data"; }
 
             public override FSharpResult<Tuple<byte[], ArraySegment<byte>>, string> Decode(ArraySegment<byte> inp)
             {
@@ -274,11 +274,11 @@ namespace Zaldaren.ByteString.Bare
             }
         }
 
-        internal sealed class dl : Encoding<string>
+        internal sealed class StringEncoding : Encoding<string>
         {
             internal static readonly UTF8Encoding Utf8 = new UTF8Encoding(false, true);
 
-            public dl() { name = "string"; }
+            public StringEncoding() { name = "string"; }
 
             public override FSharpResult<Tuple<string, ArraySegment<byte>>, string> Decode(ArraySegment<byte> inp)
             {
@@ -311,63 +311,63 @@ namespace Zaldaren.ByteString.Bare
         }
 
         /// <summary>Decodes the zigzag form: even values are non-negative, odd ones negative.</summary>
-        internal sealed class bt : FSharpFunc<BigInteger, BigInteger>
+        internal sealed class ZigzagDecode : FSharpFunc<BigInteger, BigInteger>
         {
-            internal static readonly bt ih = new bt();
+            internal static readonly ZigzagDecode Instance = new ZigzagDecode();
             public override BigInteger Invoke(BigInteger u) => u.IsEven ? u >> 1 : -((u + 1) >> 1);
         }
 
-        internal sealed class bu : FSharpFunc<BigInteger, BigInteger>
+        internal sealed class ZigzagEncode : FSharpFunc<BigInteger, BigInteger>
         {
-            internal static readonly bu ij = new bu();
+            internal static readonly ZigzagEncode Instance = new ZigzagEncode();
             public override BigInteger Invoke(BigInteger s) => s.Sign >= 0 ? s << 1 : -(s << 1) - 1;
         }
 
-        internal sealed class bz : FSharpFunc<byte, sbyte>
+        internal sealed class ByteToSByte : FSharpFunc<byte, sbyte>
         {
-            internal static readonly bz il = new bz();
+            internal static readonly ByteToSByte Instance = new ByteToSByte();
             public override sbyte Invoke(byte b) => unchecked((sbyte)b);
         }
 
-        internal sealed class ca : FSharpFunc<sbyte, byte>
+        internal sealed class SByteToByte : FSharpFunc<sbyte, byte>
         {
-            internal static readonly ca im = new ca();
+            internal static readonly SByteToByte Instance = new SByteToByte();
             public override byte Invoke(sbyte b) => unchecked((byte)b);
         }
 
-        internal sealed class cf : FSharpFunc<byte[], Guid>
+        internal sealed class BytesToGuid : FSharpFunc<byte[], Guid>
         {
-            internal static readonly cf iq = new cf();
+            internal static readonly BytesToGuid Instance = new BytesToGuid();
             public override Guid Invoke(byte[] bytes) => new Guid(bytes);
         }
 
-        internal sealed class cg : FSharpFunc<Guid, byte[]>
+        internal sealed class GuidToBytes : FSharpFunc<Guid, byte[]>
         {
-            internal static readonly cg ir = new cg();
+            internal static readonly GuidToBytes Instance = new GuidToBytes();
             public override byte[] Invoke(Guid guid) => guid.ToByteArray();
         }
 
-        internal sealed class dm : FSharpFunc<string, DateTime>
+        internal sealed class ParseDateTime : FSharpFunc<string, DateTime>
         {
-            internal static readonly dm jq = new dm();
+            internal static readonly ParseDateTime Instance = new ParseDateTime();
             public override DateTime Invoke(string text) => DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
         }
 
-        internal sealed class dn : FSharpFunc<DateTime, string>
+        internal sealed class FormatDateTime : FSharpFunc<DateTime, string>
         {
-            internal static readonly dn jr = new dn();
+            internal static readonly FormatDateTime Instance = new FormatDateTime();
             public override string Invoke(DateTime value) => value.ToString("o", CultureInfo.InvariantCulture);
         }
 
-        internal sealed class dp : FSharpFunc<string, DateTimeOffset>
+        internal sealed class ParseDateTimeOffset : FSharpFunc<string, DateTimeOffset>
         {
-            internal static readonly dp js = new dp();
+            internal static readonly ParseDateTimeOffset Instance = new ParseDateTimeOffset();
             public override DateTimeOffset Invoke(string text) => DateTimeOffset.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
         }
 
-        internal sealed class dq : FSharpFunc<DateTimeOffset, string>
+        internal sealed class FormatDateTimeOffset : FSharpFunc<DateTimeOffset, string>
         {
-            internal static readonly dq jt = new dq();
+            internal static readonly FormatDateTimeOffset Instance = new FormatDateTimeOffset();
             public override string Invoke(DateTimeOffset value) => value.ToString("o", CultureInfo.InvariantCulture);
         }
 
