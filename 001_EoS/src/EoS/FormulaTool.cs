@@ -12,16 +12,16 @@ namespace EoS
     /// Converts (formula, amount) compositions between the "molar", "mass" and "atomic" bases.
     /// Converters[basis] turns mole amounts into fractions in that basis; AlternateConverters[basis]
     /// turns amounts given in that basis back into mole fractions. The tables themselves are
-    /// built in a.f.FormulaTool from the converters below.
+    /// built in Bindings.FormulaTool from the converters below.
     /// </summary>
     [CompilationMapping(SourceConstructFlags.Module)]
     public static class FormulaTool
     {
         [CompilationMapping(SourceConstructFlags.Value)]
-        public static FSharpMap<string, FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>> Converters => a.f.FormulaTool.Converters;
+        public static FSharpMap<string, FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>> Converters => Bindings.FormulaTool.Converters;
 
         [CompilationMapping(SourceConstructFlags.Value)]
-        public static FSharpMap<string, FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>> AlternateConverters => a.f.FormulaTool.AlternateConverters;
+        public static FSharpMap<string, FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>> AlternateConverters => Bindings.FormulaTool.AlternateConverters;
 
         /// <summary>
         /// Reads the items in basis from and gives their fractions in basis to; for example a
@@ -42,9 +42,9 @@ namespace EoS
             return ArrayModule.Map(new FormulaTupleFunctions.DivideAmount(total), items);
         }
 
-        internal sealed class ht : FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>
+        internal sealed class MolarFractions : FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>
         {
-            internal static readonly ht nr = new ht();
+            internal static readonly MolarFractions Instance = new MolarFractions();
 
             public override IEnumerable<Tuple<Formula, double>> Invoke(IEnumerable<Tuple<Formula, double>> items)
             {
@@ -55,9 +55,9 @@ namespace EoS
         /// <summary>
         /// Mass fractions: amount × Mass over the total mass (SumMass).
         /// </summary>
-        internal sealed class hu : FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>
+        internal sealed class MassFractions : FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>
         {
-            internal static readonly hu ns = new hu();
+            internal static readonly MassFractions Instance = new MassFractions();
 
             public override IEnumerable<Tuple<Formula, double>> Invoke(IEnumerable<Tuple<Formula, double>> items)
             {
@@ -70,9 +70,9 @@ namespace EoS
         /// <summary>
         /// Atomic fractions: amount × Atoms over the total atoms (SumAtoms).
         /// </summary>
-        internal sealed class hv : FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>
+        internal sealed class AtomicFractions : FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>
         {
-            internal static readonly hv nt = new hv();
+            internal static readonly AtomicFractions Instance = new AtomicFractions();
 
             public override IEnumerable<Tuple<Formula, double>> Invoke(IEnumerable<Tuple<Formula, double>> items)
             {
@@ -82,9 +82,9 @@ namespace EoS
             }
         }
 
-        internal sealed class hw : FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>
+        internal sealed class FromMolar : FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>
         {
-            internal static readonly hw nu = new hw();
+            internal static readonly FromMolar Instance = new FromMolar();
 
             public override IEnumerable<Tuple<Formula, double>> Invoke(IEnumerable<Tuple<Formula, double>> items)
             {
@@ -95,9 +95,9 @@ namespace EoS
         /// <summary>
         /// From mass amounts: amount / Mass gives moles, then over their sum.
         /// </summary>
-        internal sealed class hx : FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>
+        internal sealed class FromMass : FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>
         {
-            internal static readonly hx nv = new hx();
+            internal static readonly FromMass Instance = new FromMass();
 
             public override IEnumerable<Tuple<Formula, double>> Invoke(IEnumerable<Tuple<Formula, double>> items)
             {
@@ -108,9 +108,9 @@ namespace EoS
         /// <summary>
         /// From atomic amounts: amount / Atoms gives moles, then over their sum.
         /// </summary>
-        internal sealed class hy : FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>
+        internal sealed class FromAtomic : FSharpFunc<IEnumerable<Tuple<Formula, double>>, IEnumerable<Tuple<Formula, double>>>
         {
-            internal static readonly hy nw = new hy();
+            internal static readonly FromAtomic Instance = new FromAtomic();
 
             public override IEnumerable<Tuple<Formula, double>> Invoke(IEnumerable<Tuple<Formula, double>> items)
             {
