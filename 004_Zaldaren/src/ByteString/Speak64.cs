@@ -16,7 +16,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.AlphabetTable;
+        return Bindings.Speak64.AlphabetTable;
       }
     }
 
@@ -25,7 +25,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.ReverseIndex;
+        return Bindings.Speak64.ReverseIndex;
       }
     }
 
@@ -34,7 +34,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.AlphabetIndex;
+        return Bindings.Speak64.AlphabetIndex;
       }
     }
 
@@ -43,7 +43,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.IndexWithJo;
+        return Bindings.Speak64.IndexWithJo;
       }
     }
 
@@ -52,7 +52,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.IndexWithJi;
+        return Bindings.Speak64.IndexWithJi;
       }
     }
 
@@ -61,7 +61,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.IndexWithJe;
+        return Bindings.Speak64.IndexWithJe;
       }
     }
 
@@ -70,7 +70,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.IndexWithJa;
+        return Bindings.Speak64.IndexWithJa;
       }
     }
 
@@ -79,7 +79,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.IndexWithLu;
+        return Bindings.Speak64.IndexWithLu;
       }
     }
 
@@ -88,7 +88,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.IndexWithLo;
+        return Bindings.Speak64.IndexWithLo;
       }
     }
 
@@ -97,7 +97,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.IndexWithLi;
+        return Bindings.Speak64.IndexWithLi;
       }
     }
 
@@ -106,7 +106,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.IndexWithLe;
+        return Bindings.Speak64.IndexWithLe;
       }
     }
 
@@ -115,7 +115,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.IndexWithLa;
+        return Bindings.Speak64.IndexWithLa;
       }
     }
 
@@ -124,7 +124,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.RaIndex;
+        return Bindings.Speak64.RaIndex;
       }
     }
 
@@ -133,7 +133,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.ReIndex;
+        return Bindings.Speak64.ReIndex;
       }
     }
 
@@ -142,7 +142,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.RiIndex;
+        return Bindings.Speak64.RiIndex;
       }
     }
 
@@ -151,7 +151,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.RoIndex;
+        return Bindings.Speak64.RoIndex;
       }
     }
 
@@ -160,7 +160,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.RuIndex;
+        return Bindings.Speak64.RuIndex;
       }
     }
 
@@ -169,7 +169,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.YaIndex;
+        return Bindings.Speak64.YaIndex;
       }
     }
 
@@ -178,7 +178,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.YeIndex;
+        return Bindings.Speak64.YeIndex;
       }
     }
 
@@ -187,7 +187,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.YiIndex;
+        return Bindings.Speak64.YiIndex;
       }
     }
 
@@ -196,7 +196,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.YoIndex;
+        return Bindings.Speak64.YoIndex;
       }
     }
 
@@ -205,7 +205,7 @@ namespace Zaldaren.ByteString
     {
       get
       {
-        return c.h.ByteString.Speak64.CodePointPattern;
+        return Bindings.Speak64.CodePointPattern;
       }
     }
 
@@ -331,7 +331,7 @@ namespace Zaldaren.ByteString
   }
 }
 
-namespace c.h.ByteString
+namespace Zaldaren.Bindings
 {
   using System;
   using System.Diagnostics;
