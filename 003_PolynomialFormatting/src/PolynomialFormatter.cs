@@ -14,15 +14,15 @@ namespace PolynomialFormatting
         /// exponent keeps its absolute value, so -2 gives "/ x^2" and -1 gives "/ x". The caller
         /// must supply any numerator before the slash.
         /// </summary>
-        internal static StringBuilder AppendPowerTerm(Polynomial @this, double power, StringBuilder acc)
+        internal static StringBuilder AppendPowerTerm(Polynomial polynomial, double power, StringBuilder acc)
         {
-            acc.Append((power < 0.0) ? "/ " : "").Append(@this.variable);
-            double num = Math.Abs(power);
-            if (num == 1.0)
+            acc.Append((power < 0.0) ? "/ " : "").Append(polynomial.variable);
+            double absPower = Math.Abs(power);
+            if (absPower == 1.0)
             {
                 return acc;
             }
-            return acc.Append('^').Append(num);
+            return acc.Append('^').Append(absPower);
         }
 
         /// <summary>
@@ -31,19 +31,19 @@ namespace PolynomialFormatting
         /// as "1", and a reciprocal, which prints as "1 / x". The caller must emit the sign, since
         /// only |c| is used here.
         /// </summary>
-        internal static void AppendTerm(Polynomial @this, double power, bool lnpow, double c, StringBuilder acc)
+        internal static void AppendTerm(Polynomial polynomial, double power, bool lnpow, double c, StringBuilder acc)
         {
-            double num = Math.Abs(c);
+            double magnitude = Math.Abs(c);
 
-            int num2 = Math.Sign(power);
+            int powerSign = Math.Sign(power);
 
-            if (num == 1.0)
+            if (magnitude == 1.0)
             {
-                if (num2 == 0)
+                if (powerSign == 0)
                 {
                     if (lnpow)
                     {
-                        acc.Append("log ").Append(@this.variable);
+                        acc.Append("log ").Append(polynomial.variable);
                     }
                     else
                     {
@@ -52,41 +52,41 @@ namespace PolynomialFormatting
                 }
                 else if (lnpow)
                 {
-                    AppendPowerTerm(@this, power, acc.Append("log ").Append(@this.variable).Append(' '));
+                    AppendPowerTerm(polynomial, power, acc.Append("log ").Append(polynomial.variable).Append(' '));
                 }
-                else if (num2 < 0)
+                else if (powerSign < 0)
                 {
-                    AppendPowerTerm(@this, power, acc.Append("1 "));
+                    AppendPowerTerm(polynomial, power, acc.Append("1 "));
                 }
                 else
                 {
-                    AppendPowerTerm(@this, power, acc);
+                    AppendPowerTerm(polynomial, power, acc);
                 }
             }
-            else if (num2 == 0)
+            else if (powerSign == 0)
             {
                 if (lnpow)
                 {
-                    acc.Append(num).Append(' ').Append("log ").Append(@this.variable);
+                    acc.Append(magnitude).Append(' ').Append("log ").Append(polynomial.variable);
                 }
                 else
                 {
-                    acc.Append(num);
+                    acc.Append(magnitude);
                 }
             }
             else if (!lnpow)
             {
-                AppendPowerTerm(@this, power, acc.Append(num).Append(' '));
+                AppendPowerTerm(polynomial, power, acc.Append(magnitude).Append(' '));
             }
-            else if (num2 < 0)
+            else if (powerSign < 0)
             {
                 // For a negative power the log factor goes before the reciprocal, giving "2 log x
                 // / x^3"; for a positive power it goes after, giving "2 x^2 log x".
-                AppendPowerTerm(@this, power, acc.Append(num).Append(' ').Append("log ").Append(@this.variable).Append(' '));
+                AppendPowerTerm(polynomial, power, acc.Append(magnitude).Append(' ').Append("log ").Append(polynomial.variable).Append(' '));
             }
             else
             {
-                AppendPowerTerm(@this, power, acc.Append(num).Append(' ')).Append(' ').Append("log ").Append(@this.variable);
+                AppendPowerTerm(polynomial, power, acc.Append(magnitude).Append(' ')).Append(' ').Append("log ").Append(polynomial.variable);
             }
         }
 
@@ -160,10 +160,10 @@ namespace PolynomialFormatting
             /// Flattens a map entry keyed by (power, log flag) into a (power, log flag,
             /// coefficient) triple.
             /// </summary>
-            public override Tuple<double, bool, double> Invoke(KeyValuePair<Tuple<double, bool>, double> _arg1)
+            public override Tuple<double, bool, double> Invoke(KeyValuePair<Tuple<double, bool>, double> entry)
             {
-                Tuple<double, bool> key = _arg1.Key;
-                return new Tuple<double, bool, double>(key.Item1, key.Item2, _arg1.Value);
+                Tuple<double, bool> key = entry.Key;
+                return new Tuple<double, bool, double>(key.Item1, key.Item2, entry.Value);
             }
         }
 
@@ -184,10 +184,10 @@ namespace PolynomialFormatting
             /// </summary>
             public override Tuple<double, bool, double> Invoke(Tuple<double, bool, double> tupledArg)
             {
-                double item = tupledArg.Item1;
-                bool item2 = tupledArg.Item2;
-                double item3 = tupledArg.Item3;
-                return new Tuple<double, bool, double>(item + this.shift, item2, item3);
+                double power = tupledArg.Item1;
+                bool hasLog = tupledArg.Item2;
+                double coefficient = tupledArg.Item3;
+                return new Tuple<double, bool, double>(power + this.shift, hasLog, coefficient);
             }
         }
 
@@ -208,23 +208,18 @@ namespace PolynomialFormatting
             /// 12. A log term at x &lt;= 0 yields NaN or an infinity, which then spreads through
             /// the sum.
             /// </summary>
-            public override double Invoke(double acc, KeyValuePair<Tuple<double, bool>, double> _arg2)
+            public override double Invoke(double acc, KeyValuePair<Tuple<double, bool>, double> entry)
             {
-                Tuple<double, bool> key = _arg2.Key;
-                double value = _arg2.Value;
-                double item = key.Item1;
-                bool item2 = key.Item2;
-                double x = acc;
-                double y;
-                if (item2)
+                Tuple<double, bool> key = entry.Key;
+                double value = entry.Value;
+                double power = key.Item1;
+                bool hasLog = key.Item2;
+                if (hasLog)
                 {
-                    y = value * Math.Pow(this.EvaluationPoint, item) * Math.Log(this.EvaluationPoint);
-
-                    return x + y;
+                    return acc + value * Math.Pow(this.EvaluationPoint, power) * Math.Log(this.EvaluationPoint);
                 }
-                y = value * Math.Pow(this.EvaluationPoint, item);
 
-                return x + y;
+                return acc + value * Math.Pow(this.EvaluationPoint, power);
             }
         }
 
@@ -247,34 +242,25 @@ namespace PolynomialFormatting
             /// applied to the already-integrated form. Example: key (2, false) with value 1 on [1,
             /// 3] adds 9 - 1 = 8.
             /// </summary>
-            public override double Invoke(double acc, KeyValuePair<Tuple<double, bool>, double> _arg3)
+            public override double Invoke(double acc, KeyValuePair<Tuple<double, bool>, double> entry)
             {
-                Tuple<double, bool> key = _arg3.Key;
-                double value = _arg3.Value;
-                double item = key.Item1;
-                bool item2 = key.Item2;
-                double x = acc;
-                double num;
-
-                if (item2)
+                Tuple<double, bool> key = entry.Key;
+                double value = entry.Value;
+                double power = key.Item1;
+                bool hasLog = key.Item2;
+                if (hasLog)
                 {
                     // A log term with power 0 takes the ratio form below; any other power uses
                     // x^power * ln x evaluated at both bounds.
-                    if (Math.Sign(item) != 0)
+                    if (Math.Sign(power) != 0)
                     {
-                        num = value * (Math.Pow(this.UpperBound, item) * Math.Log(this.UpperBound) - Math.Pow(this.LowerBound, item) * Math.Log(this.LowerBound));
-
-                        return x + num;
+                        return acc + value * (Math.Pow(this.UpperBound, power) * Math.Log(this.UpperBound) - Math.Pow(this.LowerBound, power) * Math.Log(this.LowerBound));
                     }
                     // ln(x1 / x0) equals ln x1 - ln x0 but needs only one logarithm; it is NaN or
                     // infinite when the bounds differ in sign or one is zero.
-                    num = value * Math.Log(this.UpperBound / this.LowerBound);
-
-                    return x + num;
+                    return acc + value * Math.Log(this.UpperBound / this.LowerBound);
                 }
-                num = value * (Math.Pow(this.UpperBound, item) - Math.Pow(this.LowerBound, item));
-
-                return x + num;
+                return acc + value * (Math.Pow(this.UpperBound, power) - Math.Pow(this.LowerBound, power));
             }
         }
 
@@ -290,17 +276,17 @@ namespace PolynomialFormatting
 
             public override bool Invoke(Tuple<double, bool, double> x, Tuple<double, bool, double> y)
             {
-                double item = x.Item1;
-                bool item2 = x.Item2;
-                double item3 = x.Item3;
-                double item4 = y.Item1;
-                bool item5 = y.Item2;
-                double item6 = y.Item3;
+                double xPower = x.Item1;
+                bool xHasLog = x.Item2;
+                double xCoefficient = x.Item3;
+                double yPower = y.Item1;
+                bool yHasLog = y.Item2;
+                double yCoefficient = y.Item3;
                 // Exact double comparison on power, flag and coefficient; two terms that differ
                 // only by rounding count as unequal, and a NaN coefficient never matches.
-                if (item == item4 && item2 == item5)
+                if (xPower == yPower && xHasLog == yHasLog)
                 {
-                    return item3 == item6;
+                    return xCoefficient == yCoefficient;
                 }
 
                 return false;
@@ -321,7 +307,7 @@ namespace PolynomialFormatting
             {
                 // The sum is order-independent, so terms held in any order combine to the same
                 // hash; the result wraps on overflow.
-                return acc + ((object)it).GetHashCode();
+                return acc + it.GetHashCode();
             }
         }
 
@@ -340,10 +326,10 @@ namespace PolynomialFormatting
             /// </summary>
             public override Tuple<double, bool, double> Invoke(Tuple<double, bool, double> tupledArg)
             {
-                double item = tupledArg.Item1;
-                bool item2 = tupledArg.Item2;
-                double item3 = tupledArg.Item3;
-                return new Tuple<double, bool, double>(item, item2, -item3);
+                double power = tupledArg.Item1;
+                bool hasLog = tupledArg.Item2;
+                double coefficient = tupledArg.Item3;
+                return new Tuple<double, bool, double>(power, hasLog, -coefficient);
             }
         }
 
@@ -360,10 +346,10 @@ namespace PolynomialFormatting
 
             public override Tuple<double, bool, double> Invoke(Tuple<double, bool, double> tupledArg)
             {
-                double item = tupledArg.Item1;
-                bool item2 = tupledArg.Item2;
-                double item3 = tupledArg.Item3;
-                return new Tuple<double, bool, double>(item, item2, item3 * this.scale);
+                double power = tupledArg.Item1;
+                bool hasLog = tupledArg.Item2;
+                double coefficient = tupledArg.Item3;
+                return new Tuple<double, bool, double>(power, hasLog, coefficient * this.scale);
             }
         }
 
@@ -382,10 +368,10 @@ namespace PolynomialFormatting
             /// </summary>
             public override Tuple<double, bool, double> Invoke(Tuple<double, bool, double> tupledArg)
             {
-                double item = tupledArg.Item1;
-                bool item2 = tupledArg.Item2;
-                double item3 = tupledArg.Item3;
-                return new Tuple<double, bool, double>(item, item2, item3 / this.scale);
+                double power = tupledArg.Item1;
+                bool hasLog = tupledArg.Item2;
+                double coefficient = tupledArg.Item3;
+                return new Tuple<double, bool, double>(power, hasLog, coefficient / this.scale);
             }
         }
     }
