@@ -10,12 +10,12 @@ namespace FormulaFunctions
     internal static partial class PhaseFunctions
     {
         [Serializable]
-        internal sealed partial class PhaseLogger : OptimizedClosures.FSharpFunc<int, Tuple<EoS.Phases.IPhase, double>, Unit>
+        internal sealed partial class ContributionWriter : OptimizedClosures.FSharpFunc<int, Tuple<EoS.Phases.IPhase, double>, Unit>
         {
             public StringBuilder buf;
 
             [DebuggerNonUserCode]
-            internal PhaseLogger(StringBuilder buf) => this.buf = buf;
+            internal ContributionWriter(StringBuilder buf) => this.buf = buf;
         }
 
         [Serializable, CompilationMapping(SourceConstructFlags.Closure)]

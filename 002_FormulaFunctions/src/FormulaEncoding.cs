@@ -20,17 +20,17 @@ namespace EoS.Chemistry
         internal Type ElementModule;
 
         /// <summary>
-        /// The symbol of an Element; it hides the inherited display name, which is "Formula".
+        /// The symbol of an Element.
         /// </summary>
-        internal new Encoding<string> name;
+        internal Encoding<string> symbol;
 
         internal Encoding<IEnumerable<Tuple<Formula, double>>> items;
 
         public FormulaEncoding()
         {
-            base.name = "Formula";
+            name = "Formula";
             ElementModule = typeof(global::EoS.Chemistry.ElementModule);
-            name = EncodingModule.ofString;
+            symbol = EncodingModule.ofString;
             Encoding<object>[] fields = new Encoding<object>[] { ToErased(), EncodingModule.ofFloat64.ToErased() };
             items = EncodingModule.ofSeq(EncodingModule.ofTuple<Tuple<Formula, double>>(
                 string.Join(" * ", fields.Select(field => field.Name)),
@@ -49,7 +49,7 @@ namespace EoS.Chemistry
             if (value is Element element)
             {
                 EncodingModule.ofUInt.Encode(output, 0UL);
-                name.Encode(output, element.Symbol);
+                symbol.Encode(output, element.Symbol);
             }
             else
             {

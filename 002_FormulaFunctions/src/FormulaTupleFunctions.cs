@@ -162,9 +162,9 @@ namespace FormulaFunctions {
         public override double Invoke(double acc, System.Tuple<Formula, double> tupledArg) {
           Formula formula = tupledArg.Item1;
           double amount = tupledArg.Item2;
-          // Atoms is converted to double, so fractional amounts give fractional totals. For
-          // example, 3 atoms × 0.5 gives 1.5.
-          return (acc + (amount * (double)formula.Atoms));
+          // Atoms is a double, so fractional amounts give fractional totals. For example, 3 atoms
+          // × 0.5 gives 1.5.
+          return (acc + (amount * formula.Atoms));
         }
         
         internal static readonly SumAtoms Instance = new SumAtoms();
@@ -253,7 +253,7 @@ namespace FormulaFunctions {
           ArraySegment<byte> rest = tupledArg.Item2;
           // The property lookup is case-sensitive, so the decoded name must match the property
           // name exactly.
-          PropertyInfo property = this.@this.ElementModule.GetProperty(name, ((BindingFlags)(BindingFlags.Static | BindingFlags.Public)));
+          PropertyInfo property = this.@this.ElementModule.GetProperty(name, BindingFlags.Static | BindingFlags.Public);
           if ((property == null)) {
             // An element name with no matching public static property on ElementModule throws here
             // instead of returning an Error. Only a failure in the name decoder reaches the caller
@@ -277,7 +277,7 @@ namespace FormulaFunctions {
           ArraySegment<byte> rest = tupledArg.Item2;
           // The decoded items are passed to Composite as they are, and the remaining bytes carry
           // on to the next decoder.
-          return new System.Tuple<Formula, ArraySegment<byte>>(((Formula)(new Composite(items))), rest);
+          return new System.Tuple<Formula, ArraySegment<byte>>(new Composite(items), rest);
         }
         
         internal static readonly BuildComposite Instance = new BuildComposite();
@@ -298,11 +298,11 @@ namespace FormulaFunctions {
           // Tag 0 encodes a single element stored by name and tag 1 a composite of (formula,
           // amount) items. Any other tag yields an Error result instead of throwing.
           if ((tag == 0)) {
-            return ResultModule.Map<System.Tuple<string, ArraySegment<byte>>, System.Tuple<Formula, ArraySegment<byte>>, string>(new DecodeElementByName(this.@this), this.@this.name.Decode(rest));
+            return ResultModule.Map<System.Tuple<string, ArraySegment<byte>>, System.Tuple<Formula, ArraySegment<byte>>, string>(new DecodeElementByName(this.@this), this.@this.symbol.Decode(rest));
           }
           else {
             if ((tag == 1)) {
-              return ResultModule.Map<System.Tuple<IEnumerable<System.Tuple<Formula, double>>, ArraySegment<byte>>, System.Tuple<Formula, ArraySegment<byte>>, string>(((FSharpFunc<System.Tuple<IEnumerable<System.Tuple<Formula, double>>, ArraySegment<byte>>, System.Tuple<Formula, ArraySegment<byte>>>)(BuildComposite.Instance)), this.@this.items.Decode(rest));
+              return ResultModule.Map<System.Tuple<IEnumerable<System.Tuple<Formula, double>>, ArraySegment<byte>>, System.Tuple<Formula, ArraySegment<byte>>, string>(BuildComposite.Instance, this.@this.items.Decode(rest));
             }
           }
           return FSharpResult<System.Tuple<Formula, ArraySegment<byte>>, string>.NewError("Invalid union tag");

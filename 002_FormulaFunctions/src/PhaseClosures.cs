@@ -218,11 +218,11 @@ namespace FormulaFunctions
 
             public override Tuple<double, double> Invoke(Tuple<double, double> tupledArg, EoS.Phases.IPhase it, double f, double[] x)
             {
-                double item = tupledArg.Item1;
-                double item2 = tupledArg.Item2;
+                double mass = tupledArg.Item1;
+                double volume = tupledArg.Item2;
                 // Mass and volume are both scaled by the same fraction f; dividing the first sum
                 // by the second gives a bulk density.
-                return new Tuple<double, double>(item + f * it.Mass(x), item2 + f * it.Volume(Pressure, Temperature, x));
+                return new Tuple<double, double>(mass + f * it.Mass(x), volume + f * it.Volume(Pressure, Temperature, x));
             }
         }
 
@@ -242,15 +242,15 @@ namespace FormulaFunctions
 
             public override Tuple<double, double> Invoke(Tuple<double, double> tupledArg, EoS.Phases.IPhase it, double f, double[] x)
             {
-                double item = tupledArg.Item1;
-                double item2 = tupledArg.Item2;
+                double volume = tupledArg.Item1;
+                double weightedCompressibility = tupledArg.Item2;
                 // Volume is computed once and used in both sums, so Volume is called once per
                 // phase here.
-                double num = it.Volume(Pressure, Temperature, x);
+                double phaseVolume = it.Volume(Pressure, Temperature, x);
                 // Compressibility is weighted by phase volume rather than by f alone; dividing the
                 // second sum by the first gives the volume-averaged compressibility, e.g. volumes
                 // 1 and 3 with compressibilities 2 and 4 give (2 + 12) / 4 = 3.5.
-                return new Tuple<double, double>(item + f * num, item2 + f * it.Compressibility(Pressure, Temperature, x) * num);
+                return new Tuple<double, double>(volume + f * phaseVolume, weightedCompressibility + f * it.Compressibility(Pressure, Temperature, x) * phaseVolume);
             }
         }
 
@@ -270,24 +270,24 @@ namespace FormulaFunctions
 
             public override Tuple<double, double> Invoke(Tuple<double, double> tupledArg, EoS.Phases.IPhase it, double f, double[] x)
             {
-                double item = tupledArg.Item1;
-                double item2 = tupledArg.Item2;
-                double num = it.Volume(Pressure, Temperature, x);
+                double volume = tupledArg.Item1;
+                double weightedExpansivity = tupledArg.Item2;
+                double phaseVolume = it.Volume(Pressure, Temperature, x);
                 // Expansivity is volume-weighted in the same way as compressibility, so the second
                 // sum over the first is the volume-averaged expansivity.
-                return new Tuple<double, double>(item + f * num, item2 + f * it.Expansivity(Pressure, Temperature, x) * num);
+                return new Tuple<double, double>(volume + f * phaseVolume, weightedExpansivity + f * it.Expansivity(Pressure, Temperature, x) * phaseVolume);
             }
         }
 
         [Serializable]
-        internal sealed class MassVolumeModuliAccumulator : OptimizedClosures.FSharpFunc<Tuple<double, double, double, double, double>, EoS.Phases.IPhase, double, double[], Tuple<double, double, double, double, double>>
+        internal sealed class VolumeModuliAccumulator : OptimizedClosures.FSharpFunc<Tuple<double, double, double, double, double>, EoS.Phases.IPhase, double, double[], Tuple<double, double, double, double, double>>
         {
             public double Pressure;
 
             public double Temperature;
 
             [DebuggerNonUserCode]
-            internal MassVolumeModuliAccumulator(double p, double T)
+            internal VolumeModuliAccumulator(double p, double T)
             {
                 this.Pressure = p;
                 this.Temperature = T;
@@ -295,21 +295,21 @@ namespace FormulaFunctions
 
             public override Tuple<double, double, double, double, double> Invoke(Tuple<double, double, double, double, double> tupledArg, EoS.Phases.IPhase it, double f, double[] x)
             {
-                double item = tupledArg.Item1;
-                double item2 = tupledArg.Item2;
-                double item3 = tupledArg.Item3;
-                double item4 = tupledArg.Item4;
-                double item5 = tupledArg.Item5;
+                double volume = tupledArg.Item1;
+                double bulkSum = tupledArg.Item2;
+                double bulkReciprocalSum = tupledArg.Item3;
+                double shearSum = tupledArg.Item4;
+                double shearReciprocalSum = tupledArg.Item5;
                 // The phase volume is scaled by f once here and reused for all four moduli terms,
                 // so every term shares the same weight.
-                double num = f * it.Volume(Pressure, Temperature, x);
-                Tuple<double, double> tuple = it.Moduli(Pressure, Temperature, x);
-                double item6 = tuple.Item1;
-                double item7 = tuple.Item2;
+                double weightedVolume = f * it.Volume(Pressure, Temperature, x);
+                Tuple<double, double> moduli = it.Moduli(Pressure, Temperature, x);
+                double bulkModulus = moduli.Item1;
+                double shearModulus = moduli.Item2;
                 // Volume-weighted sums of each modulus and of its reciprocal are kept side by
                 // side, so a caller can form both an upper (arithmetic) and a lower (harmonic)
                 // volume average; a zero modulus makes the reciprocal terms infinite.
-                return new Tuple<double, double, double, double, double>(item + num, item2 + num * item6, item3 + num / item6, item4 + num * item7, item5 + num / item7);
+                return new Tuple<double, double, double, double, double>(volume + weightedVolume, bulkSum + weightedVolume * bulkModulus, bulkReciprocalSum + weightedVolume / bulkModulus, shearSum + weightedVolume * shearModulus, shearReciprocalSum + weightedVolume / shearModulus);
             }
         }
 
@@ -390,11 +390,10 @@ namespace FormulaFunctions
                 this.Temperature = T;
             }
 
-            public override double Invoke(double Cp, EoS.Phases.IPhase it, double f, double[] x)
+            public override double Invoke(double Cv, EoS.Phases.IPhase it, double f, double[] x)
             {
-                // The accumulator is named Cp, but it sums isochoric heat capacities, weighted by
-                // fraction.
-                return Cp + f * it.IsochoricHeatCapacity(Pressure, Temperature, x);
+                // Isochoric heat capacities are added, weighted by fraction.
+                return Cv + f * it.IsochoricHeatCapacity(Pressure, Temperature, x);
             }
         }
     }
