@@ -55,20 +55,20 @@ namespace Zaldaren.ByteString
 
         internal sealed partial class WriteTrailingComma
         {
-            internal WriteTrailingComma(Stream @this, byte[] len)
+            internal WriteTrailingComma(Stream @this, byte[] frame)
             {
                 this.@this = @this;
-                this.len = len;
+                this.frame = frame;
             }
         }
 
         internal sealed partial class WriteNetstringPayload
         {
-            internal WriteNetstringPayload(Stream @this, ByteString bytes, byte[] len)
+            internal WriteNetstringPayload(Stream @this, ByteString bytes, byte[] frame)
             {
                 this.@this = @this;
                 this.bytes = bytes;
-                this.len = len;
+                this.frame = frame;
             }
         }
 

@@ -27,10 +27,10 @@ namespace Zaldaren.ByteString
         {
             while (offset < count)
             {
-                int num = @this.Read(buffer, offset, count - offset);
-                if (num > 0)
+                int read = @this.Read(buffer, offset, count - offset);
+                if (read > 0)
                 {
-                    offset = offset + num;
+                    offset = offset + read;
                 }
                 else
                 {
@@ -62,9 +62,9 @@ namespace Zaldaren.ByteString
             ByteString bytes)
         {
             byte[] buffer = bytes.buffer;
-            FSharpOption<int> none = FSharpOption<int>.Some(0);
+            FSharpOption<int> offset = FSharpOption<int>.Some(0);
             FSharpOption<int> length = FSharpOption<int>.Some(bytes.buffer.Length);
-            return CommonExtensions.AsyncWrite(@this, buffer, none, length);
+            return CommonExtensions.AsyncWrite(@this, buffer, offset, length);
         }
 
         internal static int ReadNetstringLength(
@@ -73,30 +73,20 @@ namespace Zaldaren.ByteString
         {
             while (true)
             {
-                int num = @this.ReadByte();
-                bool flag = 48 <= num;
-                bool flag1;
-                if (flag)
+                int next = @this.ReadByte();
+                if (48 <= next && next <= 57)
                 {
-                    flag1 = num <= 57;
-                }
-                else
-                {
-                    flag1 = false;
-                }
-                if (flag1)
-                {
-                    if (acc > (int.MaxValue - (num - 48)) / 10)
+                    if (acc > (int.MaxValue - (next - 48)) / 10)
                     {
                         throw new IOException("Invalid netstring encoding");
                     }
-                    acc = acc * 10 + (num - 48);
+                    acc = acc * 10 + (next - 48);
                 }
-                else if (num == -1)
+                else if (next == -1)
                 {
                     throw new EndOfStreamException("Failed to read enough bytes from the stream");
                 }
-                else if (num == 58)
+                else if (next == 58)
                 {
                     return acc;
                 }
@@ -111,16 +101,16 @@ namespace Zaldaren.ByteString
         public static ByteString ReadNetstring(
             Stream a)
         {
-            int num = ByteStringIO.ReadNetstringLength(a, 0);
-            ByteString byteString = ByteStringIO.ReadBytes(a, num);
-            int num1 = a.ReadByte();
-            if (num1 == -1)
+            int length = ByteStringIO.ReadNetstringLength(a, 0);
+            ByteString payload = ByteStringIO.ReadBytes(a, length);
+            int terminator = a.ReadByte();
+            if (terminator == -1)
             {
                 throw new EndOfStreamException("Failed to read enough bytes from the stream");
             }
-            if (num1 == 44)
+            if (terminator == 44)
             {
-                return byteString;
+                return payload;
             }
             throw new IOException("Invalid netstring encoding");
         }
@@ -144,10 +134,10 @@ namespace Zaldaren.ByteString
             Stream @this,
             ByteString bytes)
         {
-            byte[] bytes1 = Encoding.ASCII.GetBytes(string.Format("{0}:,", bytes.buffer.Length));
-            @this.Write(bytes1, 0, bytes1.Length - 1);
+            byte[] frame = Encoding.ASCII.GetBytes(string.Format("{0}:,", bytes.buffer.Length));
+            @this.Write(frame, 0, frame.Length - 1);
             @this.Write(bytes.buffer, 0, bytes.buffer.Length);
-            @this.Write(bytes1, bytes1.Length - 1, 1);
+            @this.Write(frame, frame.Length - 1, 1);
         }
 
         [CompilationArgumentCounts(new int[] { 1, 1 })]
@@ -302,26 +292,16 @@ namespace Zaldaren.ByteString
             public override FSharpAsync<int> Invoke(
                 byte[] buf)
             {
-                int num = buf[0];
-                bool flag = 48 <= num;
-                bool flag1;
-                if (flag)
+                int next = buf[0];
+                if (48 <= next && next <= 57)
                 {
-                    flag1 = num <= 57;
-                }
-                else
-                {
-                    flag1 = false;
-                }
-                if (flag1)
-                {
-                    if (this.acc > (int.MaxValue - (num - 48)) / 10)
+                    if (this.acc > (int.MaxValue - (next - 48)) / 10)
                     {
                         throw new FormatException("Invalid netstring encoding");
                     }
-                    return ByteStringIO.ReadNetstringLengthAsync(this.@this, this.acc * 10 + (num - 48));
+                    return ByteStringIO.ReadNetstringLengthAsync(this.@this, this.acc * 10 + (next - 48));
                 }
-                else if (num == 58)
+                else if (next == 58)
                 {
                     return AsyncPrimitives.MakeAsync<int>(new ByteStringIO.ReturnInt(this.acc));
                 }
@@ -549,7 +529,7 @@ namespace Zaldaren.ByteString
             }
 
             public override FSharpAsync<Unit> Invoke(
-                Unit _arg7)
+                Unit unitVar)
             {
                 return AsyncPrimitives.MakeAsync<Unit>(ByteStringIO.ReturnUnit.Instance);
             }
@@ -585,12 +565,12 @@ namespace Zaldaren.ByteString
         {
             public Stream @this;
 
-            public byte[] len;
+            public byte[] frame;
 
             public override FSharpAsync<Unit> Invoke(
-                Unit _arg6)
+                Unit unitVar)
             {
-                return AsyncPrimitives.MakeAsync<Unit>(new ByteStringIO.BindUnit(CommonExtensions.AsyncWrite(this.@this, this.len, FSharpOption<int>.Some(this.len.Length - 1), FSharpOption<int>.Some(1)), ByteStringIO.UnitAsync.Instance));
+                return AsyncPrimitives.MakeAsync<Unit>(new ByteStringIO.BindUnit(CommonExtensions.AsyncWrite(this.@this, this.frame, FSharpOption<int>.Some(this.frame.Length - 1), FSharpOption<int>.Some(1)), ByteStringIO.UnitAsync.Instance));
             }
         }
 
@@ -626,15 +606,15 @@ namespace Zaldaren.ByteString
 
             public ByteString bytes;
 
-            public byte[] len;
+            public byte[] frame;
 
             public override FSharpAsync<Unit> Invoke(
-                Unit _arg5)
+                Unit unitVar)
             {
                 byte[] buffer = this.bytes.buffer;
-                FSharpOption<int> none = FSharpOption<int>.Some(0);
+                FSharpOption<int> offset = FSharpOption<int>.Some(0);
                 FSharpOption<int> length = FSharpOption<int>.Some(this.bytes.buffer.Length);
-                return AsyncPrimitives.MakeAsync<Unit>(new ByteStringIO.BindUnitThen(CommonExtensions.AsyncWrite(this.@this, buffer, none, length), new ByteStringIO.WriteTrailingComma(this.@this, this.len)));
+                return AsyncPrimitives.MakeAsync<Unit>(new ByteStringIO.BindUnitThen(CommonExtensions.AsyncWrite(this.@this, buffer, offset, length), new ByteStringIO.WriteTrailingComma(this.@this, this.frame)));
             }
         }
 
@@ -673,11 +653,10 @@ namespace Zaldaren.ByteString
             public override FSharpAsync<Unit> Invoke(
                 Unit unitVar)
             {
-                byte[] bytes = Encoding.ASCII.GetBytes(string.Format("{0}:,", this.bytes.buffer.Length));
-                byte[] numArray = bytes;
-                FSharpOption<int> none = FSharpOption<int>.Some(0);
-                FSharpOption<int> length = FSharpOption<int>.Some(bytes.Length - 1);
-                return AsyncPrimitives.MakeAsync<Unit>(new ByteStringIO.BindUnitSequence(CommonExtensions.AsyncWrite(this.@this, numArray, none, length), new ByteStringIO.WriteNetstringPayload(this.@this, this.bytes, bytes)));
+                byte[] frame = Encoding.ASCII.GetBytes(string.Format("{0}:,", this.bytes.buffer.Length));
+                FSharpOption<int> offset = FSharpOption<int>.Some(0);
+                FSharpOption<int> length = FSharpOption<int>.Some(frame.Length - 1);
+                return AsyncPrimitives.MakeAsync<Unit>(new ByteStringIO.BindUnitSequence(CommonExtensions.AsyncWrite(this.@this, frame, offset, length), new ByteStringIO.WriteNetstringPayload(this.@this, this.bytes, frame)));
             }
         }
     }
