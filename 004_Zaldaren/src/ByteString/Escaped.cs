@@ -14,31 +14,30 @@ namespace Zaldaren.ByteString {
             var builder = new StringBuilder(data.Length);
             for (var i = 0; i < data.Length; ++i) {
                 var c = data[i];
-                StringBuilder __;
                 switch (c) {
                     case 8:
-                        __ = builder.Append("\\b");
+                        builder.Append("\\b");
                         break;
                     case 9:
-                        __ = builder.Append("\\t");
+                        builder.Append("\\t");
                         break;
                     case 10:
-                        __ = builder.Append("\\n");
+                        builder.Append("\\n");
                         break;
                     case 13:
-                        __ = builder.Append("\\r");
+                        builder.Append("\\r");
                         break;
                     case 34:
                     case 39:
                     case 92:
-                        __ = builder.Append('\\').Append((char)c);
+                        builder.Append('\\').Append((char)c);
                         break;
                     default:
                         // Bytes 0x20 through 0x7E, with quote, apostrophe and backslash already
                         // taken by the cases above, go through as the same character. Everything
                         // else gets a hex escape.
                         if (0x1F < c && c < 0x7F) {
-                            __ = builder.Append((char)c);
+                            builder.Append((char)c);
                         } else {
                             // Writes a backslash, 'x' and two lowercase hex digits, so 0x07
                             // becomes \x07 and 0xFF becomes \xff.

@@ -11,8 +11,8 @@ namespace Zaldaren.ByteString {
     public static class Hexadecimal {
         public static string encode(byte[] data) {
             var builder = new StringBuilder(data.Length * 2);
-            var clo2 = PrintfModule.PrintFormatToStringBuilder<FSharpFunc<byte, Unit>>(builder, new PrintfFormat<FSharpFunc<byte, Unit>, StringBuilder, Unit, Unit, byte>("%02x"));
-            var format = new ByteFormatter(clo2);
+            var printHexByte = PrintfModule.PrintFormatToStringBuilder<FSharpFunc<byte, Unit>>(builder, new PrintfFormat<FSharpFunc<byte, Unit>, StringBuilder, Unit, Unit, byte>("%02x"));
+            var format = new ByteFormatter(printHexByte);
             foreach (var value in data) {
                 format.Invoke(value);
             }
@@ -33,14 +33,14 @@ namespace Zaldaren.ByteString {
         }
 
         public static byte[] decode(string data) {
-            var n = data.Length % 2;
+            var delta = data.Length % 2;
             // Rounds up, so three digits give two bytes and an empty string gives an empty array.
-            var n2 = (data.Length + n) / 2;
-            var array3 = new byte[n2];
-            for (var i = 0; i < n2; ++i) {
-                array3[i] = ReadHexByte(data, n, i);
+            var byteCount = (data.Length + delta) / 2;
+            var bytes = new byte[byteCount];
+            for (var i = 0; i < byteCount; ++i) {
+                bytes[i] = ReadHexByte(data, delta, i);
             }
-            return array3;
+            return bytes;
         }
 
         [Serializable]
@@ -49,12 +49,12 @@ namespace Zaldaren.ByteString {
             public FSharpFunc<byte, Unit> Formatter;
 
             [DebuggerNonUserCode]
-            internal ByteFormatter(FSharpFunc<byte, Unit> clo2) {
-                this.Formatter = clo2;
+            internal ByteFormatter(FSharpFunc<byte, Unit> formatter) {
+                this.Formatter = formatter;
             }
 
-            public override Unit Invoke(byte arg20) {
-                return Formatter.Invoke(arg20);
+            public override Unit Invoke(byte value) {
+                return Formatter.Invoke(value);
             }
         }
     }

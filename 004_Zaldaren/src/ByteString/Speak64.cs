@@ -304,15 +304,15 @@ namespace Zaldaren.ByteString
         Match match = Speak64.CodePoint.Match(data, i);
         if (!match.Success)
           throw new FormatException("Invalid speakable encoding");
-        string str = match.Value;
+        string token = match.Value;
         i = i + match.Length;
-        if (str == "a")
+        if (token == "a")
         {
           // A run of 24 zero bits equals three zero bytes when byte-aligned.
           acc <<= 24;
           n = n + 24;
         }
-        else if (str == "o")
+        else if (token == "o")
         {
           // Shift first, then fill the new low 24 bits with ones; the bits already pending stay
           // above them.
@@ -323,7 +323,7 @@ namespace Zaldaren.ByteString
         {
           // The lookup cannot fail for text the pattern accepts, because ReverseIndex holds every
           // syllable the pattern matches, the l and j forms included.
-          acc = (acc << 6) | Speak64.ReverseAlphabet[str];
+          acc = (acc << 6) | Speak64.ReverseAlphabet[token];
           n = n + 6;
         }
       }

@@ -60,19 +60,19 @@ namespace Zaldaren.Security.Cryptography
         /// </summary>
         public override void Open(ArraySegment<byte> output, ArraySegment<byte> input)
         {
-            int n = input.Count - tagLength;
+            int ciphertextLength = input.Count - tagLength;
             using (var mac = new CryptoStream(Stream.Null, hmac, CryptoStreamMode.Write)) {
                 mac.Write(IV);
-                mac.Write(input.Array, input.Offset, n);
+                mac.Write(input.Array, input.Offset, ciphertextLength);
                 mac.FlushFinalBlock();
             }
             byte[] expected = hmac.Hash.AsSpan(0, tagLength).ToArray();
-            byte[] tag = input.Slice(n, tagLength).ToArray();
+            byte[] tag = input.Slice(ciphertextLength, tagLength).ToArray();
             if (ArrayModule.Fold2(CipherHelpers.CombineBytesOp.Instance, (byte)0, expected, tag) != 0)
                 throw new CryptographicException("Authentication tag mismatch");
             using (var ctr = new Algorithm.CTRModeTransform(senc))
             using (var dst = new CryptoStream(new MemoryStream(output.Array, output.Offset, output.Count), ctr, CryptoStreamMode.Write))
-                dst.Write(input.Array, input.Offset, n);
+                dst.Write(input.Array, input.Offset, ciphertextLength);
         }
     }
 
