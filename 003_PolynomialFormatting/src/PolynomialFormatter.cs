@@ -105,9 +105,9 @@ namespace PolynomialFormatting
                 this.Inner = inner;
             }
 
-            public override Unit Invoke(string arg20)
+            public override Unit Invoke(string second)
             {
-                return this.Inner.Invoke(arg20);
+                return this.Inner.Invoke(second);
             }
         }
 
@@ -136,11 +136,11 @@ namespace PolynomialFormatting
             /// argument is passed through as a separate call.
             /// </summary>
             public override FSharpFunc<string
-                , Unit> Invoke(string arg10)
+                , Unit> Invoke(string first)
             {
 
                 FSharpFunc<string
-                , Unit> applied = this.Inner.Invoke(arg10);
+                , Unit> applied = this.Inner.Invoke(first);
 
                 return new SingleStringFuncAdapter(applied);
             }
